@@ -33,8 +33,8 @@ namespace QuickLauncher
             set 
             {
                 // Only true changes anything; false leaves the transparency type as is, so an
-                // older file with false never overrides Settings. Because Settings is also
-                // deserialized, the outcome depends on which property the serializer assigns last.
+                // older file with false never overrides Settings; a Settings read after it keeps
+                // the acrylic type (see Settings).
                 if (value) Settings.TransparencyType = TransparencyType.Acrylic;
             }
         }
@@ -49,10 +49,21 @@ namespace QuickLauncher
         /// </summary>
         public List<ShortcutInfo> Shortcuts { get; set; } = new List<ShortcutInfo>();
         
+        private AppSettings settings = new AppSettings();
+
         /// <summary>
         /// 应用设置
         /// </summary>
-        public AppSettings Settings { get; set; } = new AppSettings();
+        public AppSettings Settings
+        {
+            get => settings;
+            set
+            {
+                // 旧版文件中 EnableAcrylic 写在 Settings 之前，读入的 Settings 沿用已设的亚克力效果
+                if (value != null && EnableAcrylic) value.TransparencyType = TransparencyType.Acrylic;
+                settings = value!;
+            }
+        }
     }
 
     /// <summary>
