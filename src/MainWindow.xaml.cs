@@ -6,6 +6,8 @@ using System.Linq;
 using System.Text.Json;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Documents;
+using System.Windows.Input;
 using System.Windows.Interop;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
@@ -28,6 +30,11 @@ namespace QuickLauncher
         private List<TabInfo> tabs;
         private List<ShortcutInfo> shortcuts;
         private AppSettings settings;
+
+        // 分组标签拖动
+        private Point dragStartPoint;
+        private TabInfo? dragTab;
+        private TabDragAdorner? dragAdorner;
 
         public MainWindow()
         {
@@ -107,8 +114,11 @@ namespace QuickLauncher
                 {
                     Header = tab.Name,
                     Tag = tab,
-                    Content = new ScrollViewer { Content = panel, VerticalScrollBarVisibility = ScrollBarVisibility.Auto }
+                    Content = new ScrollViewer { Content = panel, VerticalScrollBarVisibility = ScrollBarVisibility.Auto },
+                    ContextMenu = CreateContextMenu(tab, ("新建分组", menuNewTab_Click), ("重命名分组", menuRenameTab_Click), ("删除分组", menuDeleteTab_Click))
                 };
+                item.PreviewMouseLeftButtonDown += tabItem_PreviewMouseLeftButtonDown;
+                item.PreviewMouseMove += tabItem_PreviewMouseMove;
                 tabControl.Items.Add(item);
                 if (tab == selectedTab)
                 {
@@ -141,9 +151,31 @@ namespace QuickLauncher
                 TextTrimming = TextTrimming.CharacterEllipsis
             });
 
-            var button = new Button { Content = content, Tag = shortcut, Margin = new Thickness(4), Padding = new Thickness(4) };
+            var button = new Button
+            {
+                Content = content,
+                Tag = shortcut,
+                Margin = new Thickness(4),
+                Padding = new Thickness(4),
+                ContextMenu = CreateContextMenu(shortcut, ("删除", menuDeleteShortcut_Click))
+            };
             button.Click += btnShortcut_Click;
             return button;
+        }
+
+        /// <summary>
+        /// 创建右键菜单，菜单项的 Tag 为所属的分组或快捷方式
+        /// </summary>
+        private static ContextMenu CreateContextMenu(object tag, params (string Header, RoutedEventHandler Click)[] items)
+        {
+            var menu = new ContextMenu();
+            foreach (var (header, click) in items)
+            {
+                var menuItem = new MenuItem { Header = header, Tag = tag };
+                menuItem.Click += click;
+                menu.Items.Add(menuItem);
+            }
+            return menu;
         }
 
         /// <summary>
@@ -184,6 +216,219 @@ namespace QuickLauncher
                 MessageBox.Show($"启动失败：{ex.Message}", "错误",
                               MessageBoxButton.OK, MessageBoxImage.Error);
             }
+        }
+    
+
+        private void menuDeleteShortcut_Click(object sender, RoutedEventArgs e)
+        {
+            shortcuts.Remove((ShortcutInfo)((MenuItem)sender).Tag);
+            Save(ShortcutsFile, shortcuts);
+            RefreshTabs();
+        }
+
+        private void menuNewTab_Click(object sender, RoutedEventArgs e)
+        {
+            string name = Microsoft.VisualBasic.Interaction.InputBox("请输入分组名称：", "新建分组", "").Trim();
+            if (name.Length == 0)
+                return;
+
+            var tab = new TabInfo { Id = Guid.NewGuid().ToString(), Name = name, Order = tabs.Max(t => t.Order) + 1 };
+            tabs.Add(tab);
+            Save(TabsFile, tabs);
+            RefreshTabs(tab);
+        }
+
+        private void menuRenameTab_Click(object sender, RoutedEventArgs e)
+        {
+            var tab = (TabInfo)((MenuItem)sender).Tag;
+            string name = Microsoft.VisualBasic.Interaction.InputBox("请输入新的分组名称：", "重命名分组", tab.Name).Trim();
+            if (name.Length == 0)
+                return;
+
+            tab.Name = name;
+            Save(TabsFile, tabs);
+            RefreshTabs();
+        }
+
+        private void menuDeleteTab_Click(object sender, RoutedEventArgs e)
+        {
+            var tab = (TabInfo)((MenuItem)sender).Tag;
+            // 至少保留一个分组
+            if (tabs.Count <= 1)
+                return;
+
+            if (MessageBox.Show($"确定要删除分组“{tab.Name}”及其中的快捷方式吗？", "确认",
+                              MessageBoxButton.YesNo, MessageBoxImage.Question) != MessageBoxResult.Yes)
+                return;
+
+            shortcuts.RemoveAll(s => IsInTab(s, tab));
+            tabs.Remove(tab);
+            Save(ShortcutsFile, shortcuts);
+            Save(TabsFile, tabs);
+            RefreshTabs();
+        }
+
+        private void tabItem_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            dragStartPoint = e.GetPosition(this);
+            dragTab = (TabInfo)((TabItem)sender).Tag;
+        }
+
+        private void tabItem_PreviewMouseMove(object sender, MouseEventArgs e)
+        {
+            if (e.LeftButton != MouseButtonState.Pressed || dragTab == null)
+                return;
+
+            if (Math.Abs(e.GetPosition(this).X - dragStartPoint.X) > SystemParameters.MinimumHorizontalDragDistance)
+            {
+                var tab = dragTab;
+                dragTab = null;
+                DragDrop.DoDragDrop((TabItem)sender, tab, DragDropEffects.Move);
+            }
+        }
+
+        /// <summary>
+        /// 计算分组拖放的插入位置及指示线的 X 坐标；不在标签栏上时返回 -1
+        /// </summary>
+        private int GetTabDropIndex(DragEventArgs e, out double x)
+        {
+            var items = tabControl.Items.Cast<TabItem>().ToList();
+            x = 0;
+            double y = e.GetPosition(items[0]).Y;
+            if (y < 0 || y > items[0].ActualHeight)
+                return -1;
+
+            for (int i = 0; i < items.Count; i++)
+            {
+                if (e.GetPosition(items[i]).X < items[i].ActualWidth / 2)
+                {
+                    x = items[i].TranslatePoint(new Point(0, 0), tabControl).X;
+                    return i;
+                }
+            }
+
+            var last = items[items.Count - 1];
+            x = last.TranslatePoint(new Point(last.ActualWidth, 0), tabControl).X;
+            return items.Count;
+        }
+
+        private void ShowDragAdorner(double x)
+        {
+            if (dragAdorner == null)
+            {
+                var indicator = new System.Windows.Shapes.Rectangle { Width = 2, Height = 16, Fill = Brushes.DodgerBlue };
+                dragAdorner = new TabDragAdorner(tabControl, indicator) { IsHitTestVisible = false };
+                AdornerLayer.GetAdornerLayer(tabControl).Add(dragAdorner);
+            }
+            dragAdorner.UpdatePosition(x, 0);
+        }
+
+        private void RemoveDragAdorner()
+        {
+            if (dragAdorner != null)
+            {
+                AdornerLayer.GetAdornerLayer(tabControl).Remove(dragAdorner);
+                dragAdorner = null;
+            }
+        }
+
+        private void tabControl_DragOver(object sender, DragEventArgs e)
+        {
+            e.Effects = DragDropEffects.None;
+            if (e.Data.GetDataPresent(typeof(TabInfo)))
+            {
+                if (GetTabDropIndex(e, out double x) >= 0)
+                {
+                    ShowDragAdorner(x);
+                    e.Effects = DragDropEffects.Move;
+                }
+                else
+                {
+                    RemoveDragAdorner();
+                }
+            }
+            else if (e.Data.GetDataPresent(DataFormats.FileDrop) || e.Data.GetDataPresent(DataFormats.Text))
+            {
+                e.Effects = DragDropEffects.Copy;
+            }
+            e.Handled = true;
+        }
+
+        private void tabControl_DragLeave(object sender, DragEventArgs e)
+        {
+            RemoveDragAdorner();
+        }
+
+        private void tabControl_Drop(object sender, DragEventArgs e)
+        {
+            RemoveDragAdorner();
+            if (e.Data.GetData(typeof(TabInfo)) is TabInfo tab)
+            {
+                int index = GetTabDropIndex(e, out _);
+                if (index >= 0)
+                {
+                    MoveTab(tab, index);
+                }
+            }
+            else if (tabControl.SelectedItem is TabItem { Tag: TabInfo selectedTab })
+            {
+                AddDroppedShortcuts(e.Data, selectedTab);
+            }
+        }
+
+        /// <summary>
+        /// 把分组移到 index 之前，并重新编号 Order
+        /// </summary>
+        private void MoveTab(TabInfo tab, int index)
+        {
+            var ordered = tabs.OrderBy(t => t.Order).ToList();
+            int oldIndex = ordered.IndexOf(tab);
+            ordered.RemoveAt(oldIndex);
+            ordered.Insert(index > oldIndex ? index - 1 : index, tab);
+            for (int i = 0; i < ordered.Count; i++)
+            {
+                ordered[i].Order = i;
+            }
+
+            tabs = ordered;
+            Save(TabsFile, tabs);
+            RefreshTabs(tab);
+        }
+
+        /// <summary>
+        /// 把拖入的文件、文件夹或网址添加到分组末尾
+        /// </summary>
+        private void AddDroppedShortcuts(IDataObject data, TabInfo tab)
+        {
+            int order = shortcuts.Where(s => IsInTab(s, tab)).Select(s => s.Order).DefaultIfEmpty(-1).Max() + 1;
+
+            if (data.GetData(DataFormats.FileDrop) is string[] paths)
+            {
+                foreach (string path in paths)
+                {
+                    shortcuts.Add(new ShortcutInfo
+                    {
+                        Name = Directory.Exists(path) ? Path.GetFileName(path) : Path.GetFileNameWithoutExtension(path),
+                        TargetPath = path,
+                        WorkingDirectory = Path.GetDirectoryName(path) ?? "",
+                        Order = order++,
+                        TabId = tab.Id
+                    });
+                }
+            }
+            else if (data.GetData(DataFormats.Text) is string text
+                     && Uri.TryCreate(text.Trim(), UriKind.Absolute, out Uri? uri)
+                     && (uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps))
+            {
+                shortcuts.Add(new ShortcutInfo { Name = uri.Host, TargetPath = uri.OriginalString, IsUrl = true, Order = order, TabId = tab.Id });
+            }
+            else
+            {
+                return;
+            }
+
+            Save(ShortcutsFile, shortcuts);
+            RefreshTabs();
         }
     }
 }
