@@ -44,6 +44,16 @@ namespace QuickLauncher
 
         // ホットキー
         public HotKeyConfig HotKey { get; set; } = new HotKeyConfig();
+
+        // 按 AutoStart 写入或删除注册表 Run 项
+        public void ApplyAutoStart()
+        {
+            using var key = Registry.CurrentUser.CreateSubKey(@"Software\Microsoft\Windows\CurrentVersion\Run");
+            if (AutoStart)
+                key.SetValue("QuickLauncher", $"\"{WinFormsApp.ExecutablePath}\"");
+            else
+                key.DeleteValue("QuickLauncher", false);
+        }
     }
 
     // 停靠边缘枚举

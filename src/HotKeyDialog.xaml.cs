@@ -131,7 +131,7 @@ namespace QuickLauncher
                 modifiers |= HotKeyHelper.MOD_WIN;
 
             // 获取实际按键（排除修饰键本身）
-            Key key = e.Key;
+            Key key = e.Key == Key.System ? e.SystemKey : e.Key;
             
             // 如果只按了修饰键，继续等待
             if (key == Key.LeftCtrl || key == Key.RightCtrl ||

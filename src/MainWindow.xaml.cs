@@ -30,6 +30,7 @@ namespace QuickLauncher
         private List<TabInfo> tabs;
         private List<ShortcutInfo> shortcuts;
         private AppSettings settings;
+        private readonly HotKeyHelper hotKeyHelper = new HotKeyHelper();
 
         // 分组标签拖动
         private Point dragStartPoint;
@@ -51,6 +52,7 @@ namespace QuickLauncher
                 Save(TabsFile, tabs);
             }
 
+            ApplySettings();
             RefreshTabs();
         }
 
@@ -58,6 +60,40 @@ namespace QuickLauncher
         {
             base.OnSourceInitialized(e);
             WindowStyleHelper.DisableMaximize(this);
+
+            // 热键和透明效果需要窗口句柄
+            hotKeyHelper.Initialize(this);
+            hotKeyHelper.HotKeyPressed += hotKeyHelper_HotKeyPressed;
+            ApplyHotKey();
+            ApplyTransparency();
+        }
+
+        protected override void OnDeactivated(EventArgs e)
+        {
+            base.OnDeactivated(e);
+            // 自己的对话框打开时不隐藏
+            if (settings.AutoHide && OwnedWindows.Count == 0)
+            {
+                Hide();
+            }
+        }
+
+        protected override void OnClosed(EventArgs e)
+        {
+            hotKeyHelper.Dispose();
+            base.OnClosed(e);
+        }
+
+        private void hotKeyHelper_HotKeyPressed()
+        {
+            if (IsVisible && IsActive)
+            {
+                Hide();
+            }
+            else
+            {
+                RestoreWindow();
+            }
         }
 
         /// <summary>
@@ -71,6 +107,64 @@ namespace QuickLauncher
                 WindowState = WindowState.Normal;
             }
             Activate();
+        }
+
+        /// <summary>
+        /// 应用置顶、开机启动，并使菜单的勾选与设置一致
+        /// </summary>
+        private void ApplySettings()
+        {
+            Topmost = settings.Topmost;
+            settings.ApplyAutoStart();
+
+            menuTopmost.IsChecked = settings.Topmost;
+            menuAutoHide.IsChecked = settings.AutoHide;
+            menuAutoStart.IsChecked = settings.AutoStart;
+            menuHotKeyConflictWarning.IsChecked = settings.HotKeyConflictWarning;
+            menuIconSmall.IsChecked = settings.IconSize == IconSizePreset.Small;
+            menuIconStandard.IsChecked = settings.IconSize == IconSizePreset.Standard;
+            menuIconLarge.IsChecked = settings.IconSize == IconSizePreset.Large;
+        }
+
+        /// <summary>
+        /// 注册设置中的全局热键；被占用时不注册，并按设置提醒
+        /// </summary>
+        private void ApplyHotKey()
+        {
+            hotKeyHelper.UnregisterHotKey();
+            var hotKey = settings.HotKey;
+            if (!hotKey.Enabled)
+                return;
+
+            if (HotKeyHelper.IsHotKeyAvailable(hotKey.Modifiers, hotKey.KeyCode))
+            {
+                hotKeyHelper.RegisterHotKey(hotKey.Modifiers, hotKey.KeyCode);
+            }
+            else if (settings.HotKeyConflictWarning)
+            {
+                MessageBox.Show($"快捷键 {hotKey.GetFullHotKeyText()} 已被其他程序占用！", "提示",
+                              MessageBoxButton.OK, MessageBoxImage.Warning);
+            }
+        }
+
+        /// <summary>
+        /// 开启或关闭亚克力效果；开启时窗口和分组区域的背景透明
+        /// </summary>
+        private void ApplyTransparency()
+        {
+            if (settings.TransparencyType == TransparencyType.Acrylic)
+            {
+                AcrylicHelper.EnableAcrylic(this, settings.AcrylicOpacity);
+                ((HwndSource)PresentationSource.FromVisual(this)).CompositionTarget.BackgroundColor = Colors.Transparent;
+                Background = Brushes.Transparent;
+                tabControl.Background = Brushes.Transparent;
+            }
+            else
+            {
+                AcrylicHelper.DisableAcrylic(this);
+                ClearValue(BackgroundProperty);
+                tabControl.ClearValue(BackgroundProperty);
+            }
         }
 
         private static T Load<T>(string fileName) where T : new()
@@ -218,6 +312,48 @@ namespace QuickLauncher
             }
         }
     
+
+        private void menuSetting_Click(object sender, RoutedEventArgs e)
+        {
+            settings.Topmost = menuTopmost.IsChecked;
+            settings.AutoHide = menuAutoHide.IsChecked;
+            settings.AutoStart = menuAutoStart.IsChecked;
+            settings.HotKeyConflictWarning = menuHotKeyConflictWarning.IsChecked;
+            Save(SettingsFile, settings);
+            ApplySettings();
+        }
+
+        private void menuIconSize_Click(object sender, RoutedEventArgs e)
+        {
+            settings.IconSize = (IconSizePreset)((MenuItem)sender).Tag;
+            Save(SettingsFile, settings);
+            ApplySettings();
+            RefreshTabs();
+        }
+
+        private void menuHotKey_Click(object sender, RoutedEventArgs e)
+        {
+            var dialog = new HotKeyDialog(settings.HotKey) { Owner = this };
+            if (dialog.ShowDialog() == true)
+            {
+                settings.HotKey = dialog.HotKeyConfig;
+                Save(SettingsFile, settings);
+                ApplyHotKey();
+            }
+        }
+
+        private void menuAcrylic_Click(object sender, RoutedEventArgs e)
+        {
+            var dialog = new AcrylicDialog(settings.TransparencyType == TransparencyType.Acrylic, settings.AcrylicOpacity, this) { Owner = this };
+            // 对话框直接在本窗口上预览，取消时由对话框恢复
+            if (dialog.ShowDialog() == true)
+            {
+                settings.TransparencyType = dialog.EnableAcrylic ? TransparencyType.Acrylic : TransparencyType.None;
+                settings.AcrylicOpacity = dialog.AcrylicOpacity;
+                Save(SettingsFile, settings);
+                ApplyTransparency();
+            }
+        }
 
         private void menuDeleteShortcut_Click(object sender, RoutedEventArgs e)
         {
