@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text.Json;
+using Microsoft.Win32;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
@@ -353,6 +354,49 @@ namespace QuickLauncher
                 Save(SettingsFile, settings);
                 ApplyTransparency();
             }
+        }
+
+        private void menuExport_Click(object sender, RoutedEventArgs e)
+        {
+            var dialog = new SaveFileDialog { Filter = "配置文件 (*.json)|*.json" };
+            if (dialog.ShowDialog(this) == true && ConfigManager.ExportConfig(dialog.FileName, tabs, shortcuts, settings))
+            {
+                MessageBox.Show("配置已导出！", "提示",
+                              MessageBoxButton.OK, MessageBoxImage.Information);
+            }
+        }
+
+        private void menuImport_Click(object sender, RoutedEventArgs e)
+        {
+            var dialog = new OpenFileDialog { Filter = "配置文件 (*.json)|*.json" };
+            if (dialog.ShowDialog(this) != true)
+                return;
+
+            // ConfigManager 自己提示读取和校验的错误
+            var data = ConfigManager.ImportConfig(dialog.FileName);
+            if (data == null || !ConfigManager.ValidateConfig(data))
+                return;
+
+            if (!ConfigManager.BackupCurrentConfig(BaseDirectory))
+            {
+                MessageBox.Show("备份当前配置失败，未导入配置！", "错误",
+                              MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
+            }
+
+            tabs = data.Tabs;
+            shortcuts = data.Shortcuts;
+            settings = data.Settings;
+            Save(TabsFile, tabs);
+            Save(ShortcutsFile, shortcuts);
+            Save(SettingsFile, settings);
+
+            ApplySettings();
+            ApplyHotKey();
+            ApplyTransparency();
+            RefreshTabs();
+            MessageBox.Show("配置已导入！", "提示",
+                          MessageBoxButton.OK, MessageBoxImage.Information);
         }
 
         private void menuDeleteShortcut_Click(object sender, RoutedEventArgs e)
