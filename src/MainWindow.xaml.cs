@@ -312,7 +312,6 @@ namespace QuickLauncher
                               MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
-    
 
         private void menuSetting_Click(object sender, RoutedEventArgs e)
         {
@@ -456,10 +455,12 @@ namespace QuickLauncher
 
         private void tabItem_PreviewMouseMove(object sender, MouseEventArgs e)
         {
-            if (e.LeftButton != MouseButtonState.Pressed || dragTab == null)
-                return;
-
-            if (Math.Abs(e.GetPosition(this).X - dragStartPoint.X) > SystemParameters.MinimumHorizontalDragDistance)
+            // 松开按键后不再拖动
+            if (e.LeftButton != MouseButtonState.Pressed)
+            {
+                dragTab = null;
+            }
+            else if (dragTab != null && Math.Abs(e.GetPosition(this).X - dragStartPoint.X) > SystemParameters.MinimumHorizontalDragDistance)
             {
                 var tab = dragTab;
                 dragTab = null;
