@@ -99,7 +99,8 @@ namespace QuickLauncher
                         }
                         catch
                         {
-                            // Ignore server loop errors; keep trying
+                            // Ignore server loop errors; wait a moment, then keep trying
+                            await Task.Delay(100);
                         }
                     }
                 });
