@@ -119,7 +119,7 @@ namespace QuickLauncher
             e.Handled = true;
 
             // 获取修饰键
-            uint modifiers = 0;
+            uint modifiers = HotKeyHelper.MOD_NONE;
             
             if (Keyboard.IsKeyDown(Key.LeftCtrl) || Keyboard.IsKeyDown(Key.RightCtrl))
                 modifiers |= HotKeyHelper.MOD_CONTROL;
@@ -155,7 +155,7 @@ namespace QuickLauncher
             uint vk = (uint)KeyInterop.VirtualKeyFromKey(key);
 
             // 检查是否有修饰键
-            if (modifiers == 0)
+            if (modifiers == HotKeyHelper.MOD_NONE)
             {
                 // A key with no modifier is refused and recording continues, so the previous
                 // combination stays stored.
