@@ -129,7 +129,7 @@ namespace QuickLauncher
                 // quits without showing the window.
                 client.Connect(100);
                 // Send a simple message
-                client.WriteByte((byte)1);
+                client.WriteByte(1);
             }
             catch
             {
